@@ -454,7 +454,7 @@ namespace Bentley.ElementInfo
             ComponentResourceManager resources = new ComponentResourceManager(typeof(ElementInfoDialogPropDlg));
             this.m_okButton = new System.Windows.Forms.Button();
             this.m_cancelButton = new System.Windows.Forms.Button();
-            this.m_propertyGrid = new Bentley.DesignExplorer.NavigatorPropertyGrid(new Bentley.DesignExplorer.ElementExplorer.PropertyPane(Bentley.Properties.PropertyManager.Instance.PropertyFilters, Bentley.Properties.PropertyManager.Instance.MenuProviders, "navigatorPropertyPane", true, true, true, "NavigatorPropGridState", 10));
+            this.m_propertyGrid = new Bentley.DesignExplorer.NavigatorPropertyGrid(new Bentley.ElementInfo.PropertyPane(Bentley.Properties.PropertyManager.Instance.PropertyFilters, Bentley.Properties.PropertyManager.Instance.MenuProviders, "navigatorPropertyPane", true, true, true, "NavigatorPropGridState", 10));
             this.SuspendLayout();
             // 
             // okButton
@@ -727,7 +727,7 @@ namespace Bentley.ElementInfo
           { add { } remove { } }
         #endregion
 
-        public override unsafe void OnClosed (EventArgs e)
+        protected override unsafe void OnClosed (EventArgs e)
             {
             // Unlike ReleaseCurrentInstance, this clears the static whichever dialog is closing.
             s_quickInfoDialog = null;

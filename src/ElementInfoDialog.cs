@@ -12,6 +12,7 @@ using Bentley.MicroStation.WinForms;
 using Bentley.UI.Controls.WinForms;
 using Bentley.ECObjects.Instance;
 using Bentley.Properties;
+using PropertyManager = Bentley.Properties.PropertyManager;
 using Bentley.ECObjects.UI;
 using Bentley.PowerPlatform.FeatureAspects;
 
@@ -192,6 +193,17 @@ namespace Bentley.ElementInfo
                 {
                     PropertyGrid.Clear();
                 }
+            }
+        }
+
+        /// <summary>
+        /// A displayed panel is reloaded, so that it shows the new selection.
+        /// </summary>
+        private void ElementSelectionCallback(Bentley.MicroStation.AddIn addIn, Bentley.MicroStation.AddIn.SelectionChangedEventArgs eventArgsIn)
+        {
+            if (IsDisplayed())
+            {
+                Reload();
             }
         }
 
@@ -625,6 +637,10 @@ namespace Bentley.ElementInfo
 
                 // Controls are added on every build, including to an existing form.
                 AddControlsToForm(form, ElementExplorer.Get());
+                foreach (ToolStripButton button in ToolButtons)
+                {
+                    button.MouseUp += new MouseEventHandler(this.DialogToolAction);
+                }
 
                 var maPanel = form.WinformsControl as Adapter;
                 if (null != maPanel)
