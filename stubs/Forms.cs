@@ -55,6 +55,8 @@ namespace Bentley.MicroStation.WinForms
         public bool NETDockable { get; set; }
         public string IconName { get; set; }
         public new bool Modal { get; set; }
+        /// <summary>The docked window of this form, once it is docked.</summary>
+        public WindowContent WindowContent { get; internal set; }
 
         public void AttachAsTopLevelForm(AddIn addInIn, bool topLevelIn, string nameIn)
         {
@@ -66,7 +68,12 @@ namespace Bentley.MicroStation.WinForms
             HelpButton = !string.IsNullOrEmpty(helpTagIn);
         }
 
-        public void Restore() => WindowState = FormWindowState.Normal;
+        public void Restore()
+        {
+            WindowState = FormWindowState.Normal;
+            if (null != WindowContent)
+                WindowContent.Minimized = false;
+        }
     }
 }
 
@@ -80,9 +87,14 @@ namespace Bentley.Windowing
         private Form m_form;
         private bool m_closed;
 
-        public WindowContent(Form formIn) { m_form = formIn; }
+        /// <summary>Minimized follows the form's window state, and the docking state of a panel.</summary>
+        public WindowContent(Form formIn)
+        {
+            m_form = formIn;
+            m_form.Resize += (sender, args) => Minimized = FormWindowState.Minimized == m_form.WindowState;
+        }
 
-        public bool Minimized => FormWindowState.Minimized == m_form.WindowState;
+        public bool Minimized { get; set; }
         public bool Active => Form.ActiveForm == m_form;
         public bool Tabbed { get; set; }
         public bool AutoHideCollapsed { get; set; }
@@ -135,17 +147,22 @@ namespace Bentley.Windowing
             form.StartPosition = FormStartPosition.Manual;
             form.Bounds = new Rectangle(DockLocation.Left == locationIn ? host.Left - form.Width : host.Right, host.Top,
                 form.Width, host.Height);
-            return new WindowContent(form);
+            WindowContent content = new WindowContent(form);
+            if (form is Bentley.MicroStation.WinForms.Adapter adapter)
+                adapter.WindowContent = content;
+            return content;
         }
     }
 }
 
 namespace Bentley.PowerPlatform.FeatureAspects.Properties
 {
-    /// <summary>The host's settings for this add-in.</summary>
+    /// <summary>The host's settings for this add-in; the dock side starts from the config variable ELEMENTINFO_DIALOGDOCK.</summary>
     public static class ElementInfo
     {
-        public static DockLocation DialogDock { get; set; } = DockLocation.Right;
+        public static DockLocation DialogDock { get; set; } =
+            "Left".Equals(Bentley.Internal.MicroStation.Interop.MdlConfigVar.GetExpandedConfigVar("ELEMENTINFO_DIALOGDOCK"),
+                StringComparison.OrdinalIgnoreCase) ? DockLocation.Left : DockLocation.Right;
     }
 }
 

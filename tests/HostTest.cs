@@ -18,10 +18,15 @@ public abstract class HostTest : IDisposable
     static HostTest()
     {
         HostProgram.Start("sample.design", "ElementInfo");
+        MainForm = HostProgram.CreateMainForm();
+        MainForm.Show();
     }
+
+    protected static Form MainForm { get; }
 
     protected HostTest()
     {
+        Environment.SetEnvironmentVariable("MS_ELEMENTINFO_PROVIDERS", null);
         Environment.SetEnvironmentVariable("MS_USERPREF", Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString()));
         DesignFile.Current.SelectionSet.Clear();
         Select();
