@@ -518,13 +518,15 @@ namespace Bentley.ElementInfo
             // 348, leaving 12 below the buttons.
             int newButtonTop = (int)(buttonHeight * 0.5 + topHeight);
 
+            // The client height is set first: the buttons are not anchored to the top, so a resize
+            // afterwards would move them again.
+            Size size = ClientSize;
+            this.ClientSize = new Size (size.Width, buttonHeight * 2 + topHeight);
+
             m_okButton.Location = new Point (buttonPoint.X, newButtonTop);
 
             buttonPoint = m_cancelButton.Location;
             m_cancelButton.Location = new Point (buttonPoint.X, newButtonTop);
-            
-            Size size = ClientSize;
-            this.ClientSize = new Size (size.Width, buttonHeight * 2 + topHeight);
             }
         public NavigatorPropertyGrid PropertyGrid
             {

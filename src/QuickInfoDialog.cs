@@ -25,6 +25,7 @@ namespace Bentley.ElementInfo
             Controls.Add (panel);
 
             m_propertyPane = new ElementPropertyPane (this);
+            m_propertyPane.WinformsControl.Dock = DockStyle.Fill;
             panel.Controls.Add (m_propertyPane.WinformsControl);
             m_propertyPane.ShowElement (m_thisElm, m_modelRef);
 

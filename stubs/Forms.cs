@@ -184,26 +184,33 @@ namespace Bentley.UI.Controls.WinForms.GroupPanel
         void OnParentResizeRequested(Size requestedClientSize);
     }
 
-    /// <summary>A titled group of rows; a click on the title collapses or expands it.</summary>
+    /// <summary>A titled group of rows; a click on the title collapses or expands it. It opens expanded or not once created.</summary>
     public class GroupPanel : Panel
     {
         private const int RowHeight = 24;
         private Button m_title = new Button { Dock = DockStyle.Top, Height = RowHeight, TextAlign = ContentAlignment.MiddleLeft };
         private int m_rows;
+        private bool m_expanded;
 
         public GroupPanel(string titleIn, bool expandedIn)
         {
             m_title.Text = titleIn;
             m_title.Click += (sender, args) => Expanded = !Expanded;
+            m_expanded = expandedIn;
             Dock = DockStyle.Top;
+            Height = RowHeight;
             Controls.Add(m_title);
-            Expanded = expandedIn;
         }
 
         public bool Expanded
         {
-            get { return Height > RowHeight; }
-            set { Height = RowHeight * (value ? m_rows + 1 : 1); }
+            get { return m_expanded; }
+            set
+            {
+                m_expanded = value;
+                Height = RowHeight * (value ? m_rows + 1 : 1);
+                (Parent as GroupPanelContainer)?.RequestParentResize();
+            }
         }
 
         public void AddRow(string labelIn, Control editorIn)
@@ -212,9 +219,15 @@ namespace Bentley.UI.Controls.WinForms.GroupPanel
             Controls.Add(new Label { Text = labelIn, Location = new Point(4, top + 4), Width = 120 });
             editorIn.Location = new Point(128, top);
             editorIn.Width = 120;
-            editorIn.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
             Controls.Add(editorIn);
-            Expanded = true;
+            if (Created)
+                Expanded = m_expanded;
+        }
+
+        protected override void OnCreateControl()
+        {
+            base.OnCreateControl();
+            Expanded = m_expanded;
         }
     }
 
@@ -231,12 +244,6 @@ namespace Bentley.UI.Controls.WinForms.GroupPanel
 
         public override Size GetPreferredSize(Size proposedSizeIn) =>
             new Size(Width, GroupPanels.Sum(group => group.Height));
-
-        protected override void OnControlAdded(ControlEventArgs e)
-        {
-            base.OnControlAdded(e);
-            e.Control.SizeChanged += (sender, args) => RequestParentResize();
-        }
 
         internal void RequestParentResize()
         {
