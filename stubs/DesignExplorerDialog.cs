@@ -103,9 +103,10 @@ namespace Bentley.DesignExplorer
 
         public void ReadSettingsFromUserPref()
         {
-            if (!File.Exists(SettingsPath()))
+            string path = SettingsPath();
+            if (!File.Exists(path))
                 return;
-            Dictionary<string, string> settings = File.ReadAllLines(SettingsPath()).Select(line => line.Split(new[] { '=' }, 2))
+            Dictionary<string, string> settings = File.ReadAllLines(path).Select(line => line.Split(new[] { '=' }, 2))
                 .Where(pair => 2 == pair.Length).ToDictionary(pair => pair[0], pair => pair[1]);
             ApplyOrganizeBy("" == settings["OrganizeBy"] ? null : settings["OrganizeBy"],
                 (NavigatorOrganizeStyle)Enum.Parse(typeof(NavigatorOrganizeStyle), settings["OrganizeStyle"]));

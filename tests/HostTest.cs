@@ -28,7 +28,6 @@ public abstract class HostTest : IDisposable
     {
         Environment.SetEnvironmentVariable("MS_ELEMENTINFO_PROVIDERS", null);
         Environment.SetEnvironmentVariable("MS_USERPREF", Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString()));
-        DesignFile.Current.SelectionSet.Clear();
         Select();
     }
 
