@@ -699,11 +699,12 @@ namespace Bentley.ElementInfo
             path = (DisplayPath*) Module1.mdlAccuSnap_getCurrentHit();
             if (null != path)
                 {
-                // ShowDialog is modal and returns only after the dialog closes. Without a snap
-                // hit, nothing is shown.
-                s_quickInfoDialog = new QuickInfoDialog (path);
-
-                s_quickInfoDialog.ShowDialog();
+                // ShowDialog is modal and returns only after the dialog closes, which does not
+                // dispose it, so it is disposed here. Without a snap hit, nothing is shown.
+                using (s_quickInfoDialog = new QuickInfoDialog (path))
+                    {
+                    s_quickInfoDialog.ShowDialog();
+                    }
                 }
             }
         public static void CloseQuickInfo (string args)

@@ -215,7 +215,7 @@ namespace Bentley.ElementInfo
         private void ToggleDialogState(GuiForm formIn)
         {
             // Assumes m_windowContent is non-null. The only caller invokes this when the form
-            // exists and toggling was requested.
+            // exists, is docked and toggling was requested.
             if (m_windowContent.Minimized)
             {
                 Adapter dialog = formIn.WinformsControl as Adapter;
@@ -412,8 +412,9 @@ namespace Bentley.ElementInfo
             {
                 return m_defaultSelectionProvider;
             }
-            // Disposes the previous default provider only while this class owns it. It then also
-            // makes the new value current, which moves it into the provider manager.
+            // Disposes the previous default provider only while this class owns it; a value set
+            // here belongs to the caller. It then also makes the new value current, which moves it
+            // into the provider manager.
             set
             {
                 if (m_ownsSelectionProvider)
@@ -424,6 +425,7 @@ namespace Bentley.ElementInfo
                         dispose.Dispose();
                     }
                 }
+                m_ownsSelectionProvider = false;
                 m_defaultSelectionProvider = value;
 
                 CurrentSelectionProvider = value;
@@ -617,9 +619,9 @@ namespace Bentley.ElementInfo
             var fm = FormManager.Instance;
             GuiForm form = fm.GetForm(FormName);
 
-            // A toggle on an existing form changes its docking state only. No providers are
-            // checked and nothing is reloaded.
-            if (null != form && toggleStateIfOpenIn)
+            // A toggle on an existing, docked form changes its docking state only. No providers
+            // are checked and nothing is reloaded.
+            if (null != form && toggleStateIfOpenIn && null != m_windowContent)
             { 
                 ToggleDialogState(form);
             }

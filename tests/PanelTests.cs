@@ -60,6 +60,14 @@ public class PanelTests : HostTest
 
         Keyins.DialogToggle("");
         Assert.False(ElementInfoDialog.IsDialogCreated());
+
+        // A form that the host keeps registered after its docked window closed is built again.
+        ElementInfoDialog eid = ElementInfoDialog.Get();
+        FormManager.Instance.CreateForm(eid.FormName, new TopLevelFormCreator(eid), "");
+        Select(105);
+        Keyins.DialogToggle("");
+        Assert.Equal(new[] { "Shape Slab (105)" }, Shown);
+        Panel.Dispose();
     }
 
     [Fact]
@@ -229,6 +237,23 @@ public class PanelTests : HostTest
         Keyins.DialogInit("");
         Assert.True(doors.Visible);
         Assert.False(eid.DefaultSelectionProvider.Visible);
+    }
+
+    private class CallerProvider : SelectionProvider, System.IDisposable
+    {
+        public bool Disposed;
+        public CallerProvider() : base(ElementInfo.Get(), "Caller", null) { }
+        public void Dispose() => Disposed = true;
+    }
+
+    [Fact]
+    public void ADefaultSelectionProviderSetByTheCallerIsNotDisposed()
+    {
+        CallerProvider first = new CallerProvider();
+        ElementInfoDialog.Get().DefaultSelectionProvider = first;
+        ElementInfoDialog.Get().DefaultSelectionProvider = new CallerProvider();
+        ElementInfoDialog.Get().Dispose();
+        Assert.False(first.Disposed);
     }
 
     [Fact]
