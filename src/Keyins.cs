@@ -70,7 +70,7 @@ namespace Bentley.ElementInfo
 
         public static void ResetToSelectionTool()
         {
-            Module1.mdlState_startDefaultCommand();
+            NativeMethods.mdlState_startDefaultCommand();
         }
 
         /// <summary>
@@ -172,7 +172,7 @@ namespace Bentley.ElementInfo
 
             // as it is an action, we shouldn't hint the user to do a selection to get into NSProvider 
             // unless we select a Named Selection on purpose... it is so we can get a provider anyway
-            Module1.mdlState_startDefaultCommand();
+            NativeMethods.mdlState_startDefaultCommand();
 
             ei = ElementInfo.Get();
             // This provider is built but never installed. The dialog is switched back to its
@@ -216,7 +216,7 @@ namespace Bentley.ElementInfo
 
             // as it is an action, we shouldn't hint the user to do a selection to get into LNProvider
             // unless we select a Locate Names on purpose... it is so we can get a provider anyway
-            Module1.mdlState_startDefaultCommand();
+            NativeMethods.mdlState_startDefaultCommand();
 
             ei = ElementInfo.Get();
 
@@ -234,7 +234,7 @@ namespace Bentley.ElementInfo
 
             // as it is an action, we shouldn't hint the user to do a selection to get into NSProvider 
             // unless we select a Named Selection on purpose... it is so we can get a provider anyway
-            Module1.mdlState_startDefaultCommand();
+            NativeMethods.mdlState_startDefaultCommand();
 
             ei = ElementInfo.Get();
             NamedGroupSelectionProvider selectionProvider = 

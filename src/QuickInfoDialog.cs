@@ -35,8 +35,8 @@ namespace Bentley.ElementInfo
             // propagates.
             try
                 {
-                m_modelRef = (DgnModelRef*)Module1.mdlDisplayPath_getPathRoot (pathIn);
-                m_thisElm = Module1.mdlDisplayPath_getElem (pathIn, 0);
+                m_modelRef = (DgnModelRef*)NativeMethods.mdlDisplayPath_getPathRoot (pathIn);
+                m_thisElm = NativeMethods.mdlDisplayPath_getElem (pathIn, 0);
 
                 sawException = false;
                 }
@@ -175,7 +175,7 @@ namespace Bentley.ElementInfo
 
             // The element is taken from the current AccuSnap hit, so quick info reflects what the
             // cursor is snapped to.
-            path = (DisplayPath*) Module1.mdlAccuSnap_getCurrentHit();
+            path = (DisplayPath*) NativeMethods.mdlAccuSnap_getCurrentHit();
             if (null != path)
                 {
                 // ShowDialog is modal and returns only after the dialog closes, which does not
@@ -216,7 +216,7 @@ namespace Bentley.ElementInfo
 
             IntPtr mdlDescPtr = ElementInfo.Get().GetMdlDescriptor();
             
-            Module1.mdlView_setFunction1 (UpdateFunction.MDLVIEW_UFI_UPDATE_AFTER_CALLBACKS, (mdlDesc*)mdlDescPtr.ToPointer(), 0);
+            NativeMethods.mdlView_setFunction1 (UpdateFunction.MDLVIEW_UFI_UPDATE_AFTER_CALLBACKS, (mdlDesc*)mdlDescPtr.ToPointer(), 0);
             
             base.OnClosed(e);
             }

@@ -38,7 +38,7 @@ public static class HostProgram
         DesignFile.Open(designFileIn);
         Assembly assembly = Assembly.Load(addInNameIn);
         Type type = assembly.GetTypes().First(t => typeof(AddIn).IsAssignableFrom(t) && !t.IsAbstract);
-        AddIn = (AddIn)Activator.CreateInstance(type, (IntPtr)Module1.Allocate<mdlDesc>());
+        AddIn = (AddIn)Activator.CreateInstance(type, (IntPtr)NativeMethods.Allocate<mdlDesc>());
         using (StreamReader reader = new StreamReader(assembly.GetManifestResourceStream("Keyins.txt")))
         {
             string line;

@@ -25,7 +25,7 @@ namespace Bentley.Ustn
     public enum UpdateFunction { MDLVIEW_UFI_UPDATE_AFTER_CALLBACKS = 2 }
 }
 
-public static unsafe class Module1
+public static unsafe class NativeMethods
 {
     private static DgnModelRef* s_activeModel = Allocate<DgnModelRef>();
     private static DisplayPath* s_hitPath = Allocate<DisplayPath>();

@@ -14,11 +14,11 @@ public class QuickInfoTests : HostTest
     private static void OpenOverLabel(Action<QuickInfoDialog> actionIn)
     {
         DesignFile.Current.SnapHit = DesignFile.Current.FindElement(104);
-        Module1.ViewFunctions.Clear();
+        NativeMethods.ViewFunctions.Clear();
         WhenOpen(actionIn);
         HostProgram.Keyin("element info quickinfo");
         DesignFile.Current.SnapHit = null;
-        Assert.Equal(0, Module1.ViewFunctions.Values.Single());
+        Assert.Equal(0, NativeMethods.ViewFunctions.Values.Single());
         Assert.DoesNotContain(Application.OpenForms.OfType<QuickInfoDialog>(), form => form.Visible);
     }
 
