@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
-using System.Runtime.InteropServices;
 
 using Bentley.DesignExplorer;
 using Bentley.DesignExplorer.ElementExplorer;
@@ -127,10 +126,7 @@ namespace Bentley.ElementInfo
             SaveSettingsToUserPref();
 
             // form has been closed - release static resources
-            if (null != this)
-            {
-                Dispose();
-            }
+            Dispose();
         }
 
         /// <summary>
@@ -320,9 +316,6 @@ namespace Bentley.ElementInfo
                 Boolean atLeastOneProviderFound = false;
                 Boolean atLeastOneProviderIsVisible = false;
                 IProvider enabledProvider = null;
-
-                atLeastOneProviderIsVisible = false;
-                enabledProvider = null;
 
                 for (int i = 0; i < numberOfProvidersLoaded; ++i)
                 {

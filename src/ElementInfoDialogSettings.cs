@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using System.ComponentModel;
 using System.Drawing;
@@ -128,7 +127,7 @@ namespace Bentley.ElementInfo
                     }
                 if (propName.Equals (ElementInfoDialogPropertyEnabler.BROWSELAYOUT))
                     {
-                    return (int)((int)elementInfoDialog.DialogBrowseLayout);
+                    return (int)elementInfoDialog.DialogBrowseLayout;
                     }
                 else
                     {
@@ -167,7 +166,6 @@ namespace Bentley.ElementInfo
                     }
                 }
             }
-        [return: MarshalAs(UnmanagedType.U1)]
         private bool GetBooleanDelegate (object instanceDataIn, object propertyDataIn, int arrayIndexIn, IECPropertyValue propValIn)
             {
             string propName;
@@ -193,7 +191,7 @@ namespace Bentley.ElementInfo
             // instance or property data type reads as false as well.
             return false;
             }
-        private void SetBooleanDelegate (object instanceDataIn, object propertyDataIn, int arrayIndexIn, IECPropertyValue propValIn, [MarshalAs (UnmanagedType.U1)] bool valueIn)
+        private void SetBooleanDelegate (object instanceDataIn, object propertyDataIn, int arrayIndexIn, IECPropertyValue propValIn, bool valueIn)
             {
             string propName;
             ElementInfoDialog elementInfoDialog;

@@ -103,9 +103,6 @@ namespace Bentley.ElementInfo
 
         public static void DialogProperties(String stringIn)
         {
-            ElementInfoDialog eid;
-            eid = ElementInfoDialog.Get();
-            // The instance from Get is unused here. The static action calls Get again itself.
             ElementInfoDialog.DialogPropertiesAction(null);
         }
 

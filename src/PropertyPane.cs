@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Bentley.ECObjects.UI;
 using Bentley.ECObjects.Instance;
-using System.Runtime.InteropServices;
 using Bentley.Internal.MicroStation;
 using Bentley.Internal.MicroStation.Elements;
 namespace Bentley.ElementInfo
@@ -13,14 +12,13 @@ namespace Bentley.ElementInfo
 	public class PropertyPane : ECPropertyPane
 		{
 		public PropertyPane(ECFilterList filterList, ECMenuProviderList menuProviderList, string requestor, 
-			[MarshalAs(UnmanagedType.U1)] bool showNullProperties, [MarshalAs(UnmanagedType.U1)] bool handleArrayCountChanges, 
-			[MarshalAs(UnmanagedType.U1)] bool handleRefreshReloadChanges, string stateFileName, int refreshTimeout)
+			bool showNullProperties, bool handleArrayCountChanges, 
+			bool handleRefreshReloadChanges, string stateFileName, int refreshTimeout)
 			: base(null, filterList, menuProviderList, requestor, showNullProperties, 
 				handleArrayCountChanges, handleRefreshReloadChanges, stateFileName, refreshTimeout)
 			{
 			}
 
-		[return: MarshalAs(UnmanagedType.U1)]
 		private bool HasElements(ECMultiInstanceChangeEventArgs args)
 			{
 			// determine if the change event contains an ECInstance based on a native DgnElement
