@@ -544,16 +544,16 @@ namespace Bentley.ElementInfo
             ECInstanceList elementInfoDialogProperties = new ECInstanceList();
             ElementInfoDialogPropertyEnabler enabler = new ElementInfoDialogPropertyEnabler();
             Object obj = enabler.Schema;  // Read in the schema....
-            ECInstanceListSet intsList = new ECInstanceListSet();
+            ECInstanceListSet instanceListSet = new ECInstanceListSet();
 
             elementInfoDialogProperties.Add(enabler.ElementInfoDialogPropertiesClass.CreateInstance(eid));
-            intsList.Add(elementInfoDialogProperties);
+            instanceListSet.Add(elementInfoDialogProperties);
 
             ElementInfoDialogPropDlg infoDlg = new ElementInfoDialogPropDlg();
 
             NavigatorPropertyGrid propGrid = infoDlg.PropertyGrid;
-            ECInstanceListSet edi_model_savedForLater =  PropertyManager.MakeModalCopy(intsList);
-            propGrid.InstanceListSet = intsList;
+            ECInstanceListSet edi_model_savedForLater =  PropertyManager.MakeModalCopy(instanceListSet);
+            propGrid.InstanceListSet = instanceListSet;
             propGrid.Reload();
             // Each group panel reports size changes back to the settings dialog. The enumerator is
             // disposed even if hooking a handler throws.
@@ -576,7 +576,7 @@ namespace Bentley.ElementInfo
             if (DialogResult.Cancel == dialogResult)
             {
                 //  restore model back to its previous state
-                PropertyManager.AcceptModalCopy(intsList, edi_model_savedForLater);
+                PropertyManager.AcceptModalCopy(instanceListSet, edi_model_savedForLater);
                 return (0);
             }
 
